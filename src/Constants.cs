@@ -21,7 +21,7 @@ namespace bbtWebJob
         public const string bbtChannel = "bbtChannel";
 
         // Constant to represent Channel validation regex
-        public const string Channelregex = @"(([a-zA-Z]+\w*)(\.(([a-zA-Z]+\w*)|(\*{1}))){0,1})(,(([a-zA-Z]+\w*)(\.(([a-zA-Z]+\w*)|\*{1})){0,1}))*";
+        public const string Channelregex = @"^(([a-zA-Z]+\w*)(\.(([a-zA-Z]+\w*)|(\*{1}))){0,1})(,(([a-zA-Z]+\w*)(\.(([a-zA-Z]+\w*)|\*{1})){0,1}))*$";
 
 
     }

@@ -19,13 +19,14 @@ namespace bbtWebJob
             try
             {
                 _config = config;
-                // If creation fails the error is only logged, the client stays null and every
-                // later send fails inside SendMessage's catch.
+                // If creation fails the error is logged and passed on, so the caller does not go on
+                // without a client.
                 _eventHubClient = EventHubClient.CreateFromConnectionString(_config.ConnectionString);
             }
             catch (Exception e)
             {
                 Console.WriteLine(string.Format("Failed to create Event Hub Client. {0}", e.ToString()));
+                throw;
             }
         }
 

@@ -52,8 +52,6 @@ namespace bbtWebJob
                     Console.WriteLine("Missing Beebotte hostname.");
                     return;
                 }
-                // Regex.IsMatch is unanchored, so any value containing one valid name passes; the
-                // split below still receives the whole string.
                 if (!Regex.IsMatch(bbtChannel, Constants.Channelregex))
                 {
                     Console.WriteLine("Channel is not in the required format. e.g. channel1,channel2.resource2,channel3.*");
@@ -103,8 +101,6 @@ namespace bbtWebJob
                         else
                         {
                             channel = ch[0];
-                            // Only the first two dot-separated parts are used; "a.b.c" subscribes
-                            // to channel "a", resource "b".
                             resource = ch[1];
                         }
 
