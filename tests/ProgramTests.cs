@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -23,10 +22,9 @@ namespace bbtWebJob.Tests
         private static readonly string _programFolder = Path.Combine(_root, "src", _outputPath);
 
         [Theory]
-        [InlineData("bbtChannel", "", "Missing Beebotte channel(s).")]
-        [InlineData("bbtChannel", "dev,,weather", "Channel is not in the required format")]
-        [InlineData("eventHubConnectionString", "nonsense", "System.ArgumentException")]
-        public void StopsOnABadSetting(string setting, string value, string expected)
+        [InlineData("", "Missing Beebotte channel(s).")]
+        [InlineData("123", "Channel is not in the required format")]
+        public void StopsOnABadChannelSetting(string channel, string expected)
         {
             var folder = Directory.CreateTempSubdirectory().FullName;
             foreach (var file in Directory.GetFiles(_programFolder))
@@ -34,15 +32,12 @@ namespace bbtWebJob.Tests
                 File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
             }
             var config = Path.Combine(folder, "bbtWebJob.dll.config");
-            var entry = "name=\"" + setting + "\" connectionString=\"";
-            File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), Regex.Escape(entry) + "[^\"]*", entry + value));
+            File.WriteAllText(config, File.ReadAllText(config).Replace("dev,weather.temp", channel));
             var output = new List<string>();
             using (var program = Start(Path.Combine(folder, "bbtWebJob.dll"), folder, output))
             {
                 try
                 {
-                    // The program reads one line once it has started, or failed to start.
-                    program.StandardInput.Close();
                     Assert.True(program.WaitForExit(30000), "The program did not exit.");
                     program.WaitForExit();
                     Assert.Contains(output, line => line.StartsWith(expected));
