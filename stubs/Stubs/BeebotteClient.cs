@@ -37,7 +37,7 @@ namespace Beebotte.API.Client.Net
             new Thread(Run) { IsBackground = true }.Start();
         }
 
-        public Subscription Subscribe(string channel, string resource, bool isPrivate, bool read, bool write)
+        public Subscription Subscribe(string channel, string resource, bool isPrivate, bool getCurrentStateRequest, bool retrievePreviousPublishedMessages)
         {
             var subscription = new Subscription((isPrivate ? "private-" : "") + channel, resource);
             lock (_subscriptions)
